@@ -57,9 +57,10 @@ namespace HPSAInstallerUWP
                     fileName = Path.GetFileName(logFile);
                 }
 
-                // Log text accumulates in memory and is appended to the temp file on each call. A
+                // Log text accumulates in memory until the next call appends it to the temp file. A
                 // non-empty logFile is treated as a name relative to the temp folder.
                 File.AppendAllText(logFile == "" ? (Path.GetTempPath() + fileName) : (Path.GetTempPath() + logFile), sbInstall.ToString());
+                sbInstall.Clear();
 
                 //copy it to the recovery logs directory
                 string finalFilePath = string.Empty;

@@ -102,10 +102,10 @@ namespace HPSAInstallerUWP.Tests
         // The query LaunchRedirector logs for the context, or null when it logs none.
         private static string LoggedQuery(string context)
         {
-            int before = TestSupport.LogLines().Count(line => line.Contains(QueryMarker));
+            TestSupport.LogLines();
             InstallUtils.LaunchRedirector(context);
-            string[] queries = TestSupport.LogLines().Where(line => line.Contains(QueryMarker)).ToArray();
-            return queries.Length > before ? queries.Last().Substring(queries.Last().IndexOf(QueryMarker) + QueryMarker.Length) : null;
+            string query = TestSupport.LogLines().LastOrDefault(line => line.Contains(QueryMarker));
+            return query == null ? null : query.Substring(query.IndexOf(QueryMarker) + QueryMarker.Length);
         }
 
         [Fact]

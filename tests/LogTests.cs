@@ -19,7 +19,7 @@ namespace HPSAInstallerUWP.Tests
             Log.Instance.WriteLogToFile(name);
 
             Assert.Contains(": a message for the log test" + Environment.NewLine, once);
-            Assert.Equal(once + once, File.ReadAllText(path));
+            Assert.Equal(once, File.ReadAllText(path));
             File.Delete(path);
         }
     }

@@ -40,7 +40,7 @@ namespace HPSAInstallerUWP.Tests
             }
         }
 
-        // The messages logged so far, read back through Log.WriteLogToFile.
+        // The messages logged since the last write, read back through Log.WriteLogToFile.
         internal static string[] LogLines()
         {
             string name = "HPSAInstallerUWP.Tests-" + Guid.NewGuid() + ".txt";
