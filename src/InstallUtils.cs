@@ -243,9 +243,9 @@ namespace HPSAInstallerUWP
                                     _aslLanguage = "sr-BA";
                                     break;
                                 case "zh":
-                                    // Any other zh culture (for example zh-sg) leaves _aslLanguage
-                                    // empty. The value is then resolved again on the next read,
-                                    // and it is returned as empty.
+                                    // Any other zh culture (for example zh-sg) gets en-US, as an
+                                    // unknown language does.
+                                    _aslLanguage = "en-US";
                                     if (language == "zh-cn")
                                     {
                                         _aslLanguage = "zh-CN";

@@ -138,6 +138,8 @@ namespace HPSAInstallerUWP.Tests
             TestSupport.UseCulture("en-US", "en-US");
             Program.isHPMachine = false;
             Assert.Equal("?PNumber=%23SYSTEMSKU&PName=Book&PL=&Country=US&Lang=en&Context=tray", LoggedQuery("tray"));
+            TestSupport.UseCulture("zh-SG", "zh-SG");
+            Assert.Equal("?PNumber=%23SYSTEMSKU&PName=Book&PL=&Country=US&Lang=en&Context=tray", LoggedQuery("tray"));
         }
     }
 }
