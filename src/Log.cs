@@ -78,7 +78,7 @@ namespace HPSAInstallerUWP
                 if (logFile == "") 
                     File.Copy(Path.GetTempPath() + fileName, finalFilePath, true);
                 else if (!string.IsNullOrEmpty(fileName))
-                    File.Copy(logFile, finalFilePath, true);
+                    File.Copy(Path.GetTempPath() + logFile, finalFilePath, true);
             }
             catch (Exception) { /*swallow */ }
         }
