@@ -610,11 +610,11 @@ namespace HPSAInstallerUWP
             for (int index = 0; index < subKeyNames.Length; ++index)
             {
                 string subKeyName = subKeyNames[index];
-                RegistryKey sourceKey1 = sourceKey.OpenSubKey(subKeyName);
+                using (RegistryKey sourceKey1 = sourceKey.OpenSubKey(subKeyName))
                 // CreateSubKey also opens a subkey that already exists, so existing destination
                 // subkeys are merged into rather than replaced.
-                RegistryKey destinationKey1 = destinationKey.CreateSubKey(subKeyName);
-                CopyKey(sourceKey1, destinationKey1, recursive);
+                using (RegistryKey destinationKey1 = destinationKey.CreateSubKey(subKeyName))
+                    CopyKey(sourceKey1, destinationKey1, recursive);
             }
         }
 
