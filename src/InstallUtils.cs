@@ -511,9 +511,8 @@ namespace HPSAInstallerUWP
             {
                 try
                 {
-                    RegistryKey hpKey = Registry.LocalMachine.OpenSubKey("Software\\" + InstallUtils.Str64RegPath + "IXVEVO\\HPActiveSupport", true);
-                    // The setter opens the key but does not create it. If the key is absent the
-                    // write throws and is ignored.
+                    RegistryKey hpKey = Registry.LocalMachine.CreateSubKey("Software\\" + InstallUtils.Str64RegPath + "IXVEVO\\HPActiveSupport");
+                    // The setter creates the key when it is absent. A failed write is ignored.
                     hpKey.SetValue("SysID", value);
                 }
                 catch { }
@@ -547,7 +546,7 @@ namespace HPSAInstallerUWP
             {
                 try
                 {
-                    RegistryKey hpKey = Registry.LocalMachine.OpenSubKey("Software\\" + InstallUtils.Str64RegPath + "IXVEVO\\HPActiveSupport\\HPSF", true);
+                    RegistryKey hpKey = Registry.LocalMachine.CreateSubKey("Software\\" + InstallUtils.Str64RegPath + "IXVEVO\\HPActiveSupport\\HPSF");
                     hpKey.SetValue("NotifyPopup", value);
                 }
                 catch { }
@@ -582,7 +581,7 @@ namespace HPSAInstallerUWP
             {
                 try
                 {
-                    RegistryKey hpKey = Registry.LocalMachine.OpenSubKey("Software\\" + InstallUtils.Str64RegPath + "IXVEVO\\HPActiveSupport\\HPSF", true);
+                    RegistryKey hpKey = Registry.LocalMachine.CreateSubKey("Software\\" + InstallUtils.Str64RegPath + "IXVEVO\\HPActiveSupport\\HPSF");
                     hpKey.SetValue("NotifyTray", value);
                 }
                 catch (Exception ex)
