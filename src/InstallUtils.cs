@@ -364,12 +364,12 @@ namespace HPSAInstallerUWP
         internal static string GetManufacturer()
         {
             ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select Manufacturer from Win32_ComputerSystem");
-            string pnumber = string.Empty;
+            string manufacturer = string.Empty;
             try
             {
                 foreach (ManagementObject queryObj in searcher.Get())
                 {
-                    pnumber = (string)queryObj["Manufacturer"];
+                    manufacturer = (string)queryObj["Manufacturer"];
                     break;
                 }
             }
@@ -378,7 +378,7 @@ namespace HPSAInstallerUWP
                 Log.Instance.LogMessage("exception trying to get GetManufacturer: " + ex.Message);
             }
             finally { searcher.Dispose(); }
-            return pnumber;
+            return manufacturer;
         }
 
         /// <summary>
