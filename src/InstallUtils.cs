@@ -595,13 +595,13 @@ namespace HPSAInstallerUWP
         {
             // Each value is copied with its original RegistryValueKind, so types such as DWORD and
             // multi-string are preserved.
-            string[] valueNames1 = sourceKey.GetValueNames();
-            for (int index = 0; index < valueNames1.Length; ++index)
+            string[] valueNames = sourceKey.GetValueNames();
+            for (int index = 0; index < valueNames.Length; ++index)
             {
-                string str = valueNames1[index];
-                object obj = sourceKey.GetValue(str);
-                RegistryValueKind valueKind = sourceKey.GetValueKind(str);
-                destinationKey.SetValue(str, obj, valueKind);
+                string valueName = valueNames[index];
+                object value = sourceKey.GetValue(valueName);
+                RegistryValueKind valueKind = sourceKey.GetValueKind(valueName);
+                destinationKey.SetValue(valueName, value, valueKind);
             }
             if (!recursive)
                 return;
@@ -609,11 +609,11 @@ namespace HPSAInstallerUWP
             for (int index = 0; index < subKeyNames.Length; ++index)
             {
                 string subKeyName = subKeyNames[index];
-                using (RegistryKey sourceKey1 = sourceKey.OpenSubKey(subKeyName))
+                using (RegistryKey sourceSubKey = sourceKey.OpenSubKey(subKeyName))
                 // CreateSubKey also opens a subkey that already exists, so existing destination
                 // subkeys are merged into rather than replaced.
-                using (RegistryKey destinationKey1 = destinationKey.CreateSubKey(subKeyName))
-                    CopyKey(sourceKey1, destinationKey1, recursive);
+                using (RegistryKey destinationSubKey = destinationKey.CreateSubKey(subKeyName))
+                    CopyKey(sourceSubKey, destinationSubKey, recursive);
             }
         }
 
