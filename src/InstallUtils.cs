@@ -126,10 +126,9 @@ namespace HPSAInstallerUWP
                     // first read have no effect.
                     if (string.IsNullOrEmpty(_aslLanguage))
                     {
-                        System.Threading.Thread thread = System.Threading.Thread.CurrentThread;
-                        System.Globalization.CultureInfo ci = System.Globalization.CultureInfo.CurrentUICulture;
-                        System.Globalization.CultureInfo ci2 = System.Globalization.CultureInfo.CurrentCulture;
-                        string language = ci.Name.ToLowerInvariant();
+                        System.Globalization.CultureInfo uiCulture = System.Globalization.CultureInfo.CurrentUICulture;
+                        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+                        string language = uiCulture.Name.ToLowerInvariant();
                         Log.Instance.LogMessage("current language: " + language);
                         // An empty name is the invariant culture, which gets en-US.
                         if (language != "")
@@ -259,7 +258,7 @@ namespace HPSAInstallerUWP
                                     {
                                         // A zh-TW UI combined with a zh-HK regional culture
                                         // resolves to zh-HK.
-                                        if (ci2.Name.ToLowerInvariant() == "zh-hk")
+                                        if (culture.Name.ToLowerInvariant() == "zh-hk")
                                         {
                                             _aslLanguage = "zh-HK";
                                             break;
