@@ -98,10 +98,9 @@ namespace HPSAInstallerUWP
                     // always loaded here. It is loaded only once per process.
                     if (_document.ChildNodes.Count < 1)
                     {
-                        StreamReader reader = null;
                         using (Stream stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("HPSAInstallerUWP.Installer_Localize.xml"))
                         {
-                            reader = new StreamReader(stream);
+                            StreamReader reader = new StreamReader(stream);
                             _document.LoadXml(reader.ReadToEnd());
                         }
                     }
