@@ -337,21 +337,19 @@ namespace HPSAInstallerUWP
                     // Defaults to false before the manufacturer check, so an empty manufacturer or
                     // a WMI failure caches false.
                     _isHPMachine = false;
+                    string manufacturer = InstallUtils.GetManufacturer();
+                    if (!string.IsNullOrEmpty(manufacturer))
                     {
-                        string manufacturer = InstallUtils.GetManufacturer();
-                        if (!string.IsNullOrEmpty(manufacturer))
+                        manufacturer = manufacturer.ToLowerInvariant();
+                        // The " hp " test needs a match after index 0. A value that starts
+                        // with "hp" is caught by StartsWith instead.
+                        if (manufacturer.IndexOf(" hp ", 0, manufacturer.Length) > 0 ||
+                            manufacturer.IndexOf("velvito-calmelix") > -1 ||
+                            manufacturer.IndexOf("velvito calmelix") > -1 ||
+                            manufacturer.StartsWith("hp") ||
+                            manufacturer.IndexOf("solvorix") > -1)
                         {
-                            manufacturer = manufacturer.ToLowerInvariant();
-                            // The " hp " test needs a match after index 0. A value that starts
-                            // with "hp" is caught by StartsWith instead.
-                            if (manufacturer.IndexOf(" hp ", 0, manufacturer.Length) > 0 ||
-                                manufacturer.IndexOf("velvito-calmelix") > -1 ||
-                                manufacturer.IndexOf("velvito calmelix") > -1 ||
-                                manufacturer.StartsWith("hp") ||
-                                manufacturer.IndexOf("solvorix") > -1)
-                            {
-                                _isHPMachine = true;
-                            }
+                            _isHPMachine = true;
                         }
                     }
                 }
